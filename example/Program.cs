@@ -5,10 +5,19 @@ using System;
 using System.IO;
 using System.Linq;
 using BepInEx;
+using SideLoader;
 using UnityEngine;
 
 Paths.ConfigPath = args.Length > 0 ? args[0] : Directory.CreateTempSubdirectory("punishedset").FullName;
 string config = Path.Combine(Paths.ConfigPath, "ralnelin.punishedset.cfg");
 PunishedSet plugin = new GameObject("BepInEx").AddComponent<PunishedSet>();
+ItemLoader.Load(Path.GetDirectoryName(typeof(PunishedSet).Assembly.Location));
+ResourcesPrefabManager prefabs = ResourcesPrefabManager.Instance;
+int[] ids = { -849770, -849771, -849772, -849773 };
+
+foreach (int id in ids.Append(3100003))
+    Console.WriteLine($"Icon of {id}: {Describe(prefabs.GetItemIcon(id))}, of its item: {Describe(prefabs.GetItemIcon(prefabs.GetItemPrefab(id)))}");
 
 Console.WriteLine(config + ": " + File.ReadLines(config).First(l => l.StartsWith("SeededWorlds")));
+
+static string Describe(Sprite icon) => $"{icon.name} {icon.texture.width}x{icon.texture.height}";

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using BepInEx;
+using SideLoader;
 using UnityEngine;
 using Xunit;
 
@@ -12,11 +13,14 @@ public class PunishedSetTests
     static readonly string Config = Path.Combine(Folder, "ralnelin.punishedset.cfg");
     static readonly string LoadLog;
     static PunishedSet plugin;
+    static readonly ResourcesPrefabManager Prefabs = ResourcesPrefabManager.Instance;
+    static readonly string[] Names = { "PunishedArmor", "PunishedHelm", "PunishedBoots", "PunishedHelm2" };
 
     static PunishedSetTests()
     {
         Paths.ConfigPath = Folder;
         LoadLog = Capture(() => plugin = new GameObject("BepInEx").AddComponent<PunishedSet>());
+        ItemLoader.Load(Path.GetDirectoryName(typeof(PunishedSet).Assembly.Location));
     }
 
     static string Capture(Action action)
@@ -35,5 +39,26 @@ public class PunishedSetTests
         Assert.Contains("[Info:Punished Set] Punished Set ready for SideLoader items -849770 through -849773", LoadLog);
         Assert.Contains("[Stock]\n## Worlds that received", File.ReadAllText(Config));
         Assert.Contains("\nSeededWorlds = \n", File.ReadAllText(Config));
+    }
+
+    [Fact]
+    public void TheItemsShowTheirOwnIcons()
+    {
+        for (int i = 0; i < 4; i++)
+        {
+            Sprite icon = Prefabs.GetItemIcon(-849770 - i);
+            Assert.Equal((Names[i], 64, 64), (icon.name, icon.texture.width, icon.texture.height));
+            Assert.Same(icon, Prefabs.GetItemIcon(ItemManager.Instance.GenerateItemNetwork(-849770 - i)));
+        }
+    }
+
+    [Fact]
+    public void OtherItemsAndANullItemGetTheGamesAnswer()
+    {
+        Item plate = Prefabs.GetItemPrefab(3100004);
+        Assert.Same(plate.ItemIcon, Prefabs.GetItemIcon(3100004));
+        Assert.Same(plate.ItemIcon, Prefabs.GetItemIcon(plate));
+        Assert.Null(Prefabs.GetItemIcon(-849774));
+        Assert.Null(Prefabs.GetItemIcon((Item)null));
     }
 }
