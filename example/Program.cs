@@ -17,6 +17,11 @@ int[] ids = { -849770, -849771, -849772, -849773 };
 
 foreach (int id in ids.Append(3100003))
     Console.WriteLine($"Icon of {id}: {Describe(prefabs.GetItemIcon(id))}, of its item: {Describe(prefabs.GetItemIcon(prefabs.GetItemPrefab(id)))}");
+foreach (int id in ids.Concat(new[] { 3100003, 3100004, 3100005 }))
+{
+    EquipmentStats stats = prefabs.GetItemPrefab(id).GetComponent<EquipmentStats>();
+    Console.WriteLine($"Stats of {id}: corruption protection {stats.CorruptionProtection}, pouch capacity bonus {stats.PouchCapacityBonus}");
+}
 
 Console.WriteLine(config + ": " + File.ReadLines(config).First(l => l.StartsWith("SeededWorlds")));
 

@@ -19,8 +19,11 @@ public class PunishedSetTests
     static PunishedSetTests()
     {
         Paths.ConfigPath = Folder;
-        LoadLog = Capture(() => plugin = new GameObject("BepInEx").AddComponent<PunishedSet>());
-        ItemLoader.Load(Path.GetDirectoryName(typeof(PunishedSet).Assembly.Location));
+        LoadLog = Capture(() =>
+        {
+            plugin = new GameObject("BepInEx").AddComponent<PunishedSet>();
+            ItemLoader.Load(Path.GetDirectoryName(typeof(PunishedSet).Assembly.Location));
+        });
     }
 
     static string Capture(Action action)
@@ -60,5 +63,28 @@ public class PunishedSetTests
         Assert.Same(plate.ItemIcon, Prefabs.GetItemIcon(plate));
         Assert.Null(Prefabs.GetItemIcon(-849774));
         Assert.Null(Prefabs.GetItemIcon((Item)null));
+    }
+
+    [Fact]
+    public void EachItemGetsItsOwnStats()
+    {
+        for (int i = 0; i < 4; i++)
+        {
+            EquipmentStats stats = Prefabs.GetItemPrefab(-849770 - i).GetComponent<EquipmentStats>();
+            Assert.Equal((i == 0 ? 50f : 25f, i == 0 ? 10f : 0f), (stats.CorruptionProtection, stats.PouchCapacityBonus));
+        }
+        foreach (int id in new[] { 3100003, 3100004, 3100005 })
+            Assert.Equal(5f, Prefabs.GetItemPrefab(id).GetComponent<EquipmentStats>().CorruptionProtection);
+        Assert.Contains("[Info:Punished Set] PunishedHelm2 Plate template 3100004 bonuses applied", LoadLog);
+    }
+
+    [Fact]
+    public void NoStatsAreWrittenIntoATemplatesOwnComponent()
+    {
+        Item template = Prefabs.GetItemPrefab(3100004);
+        string log = Capture(() => new SL_Armor { New_ItemID = -849773 }.ApplyToItem(template));
+        template.ItemID = 3100004;
+        Assert.Contains("[Error:Punished Set] No separate stats for PunishedHelm2", log);
+        Assert.Equal(5f, template.GetComponent<EquipmentStats>().CorruptionProtection);
     }
 }
