@@ -23,6 +23,14 @@ foreach (int id in ids.Concat(new[] { 3100003, 3100004, 3100005 }))
     Console.WriteLine($"Stats of {id}: corruption protection {stats.CorruptionProtection}, pouch capacity bonus {stats.PouchCapacityBonus}");
 }
 
+Character host = CharacterManager.Instance.GetWorldHostCharacter();
+foreach (int id in new[] { 3100003, -849773, -849772 })
+{
+    host.Inventory.Equipment.EquipItem(ItemManager.Instance.GenerateItemNetwork(id));
+    host.Stats.UpdateHazardStats();
+    Console.WriteLine($"Wearing {id} too: corruption resistance {host.Stats.TotalCorruptionResistance}");
+}
+
 Console.WriteLine(config + ": " + File.ReadLines(config).First(l => l.StartsWith("SeededWorlds")));
 
 static string Describe(Sprite icon) => $"{icon.name} {icon.texture.width}x{icon.texture.height}";

@@ -36,6 +36,14 @@ public class PunishedSetTests
         return log.ToString();
     }
 
+    static float Resistance(params int[] worn)
+    {
+        Character wearer = Character.Spawn("Wearer");
+        foreach (int id in worn) wearer.Inventory.Equipment.EquipItem(ItemManager.Instance.GenerateItemNetwork(id));
+        wearer.Stats.UpdateHazardStats();
+        return wearer.Stats.TotalCorruptionResistance;
+    }
+
     [Fact]
     public void LoadingBindsTheConfigAndIsReady()
     {
@@ -86,5 +94,18 @@ public class PunishedSetTests
         template.ItemID = 3100004;
         Assert.Contains("[Error:Punished Set] No separate stats for PunishedHelm2", log);
         Assert.Equal(5f, template.GetComponent<EquipmentStats>().CorruptionProtection);
+    }
+
+    [Fact]
+    public void WearingAPieceLimitsCorruptionResistance()
+    {
+        foreach (int id in new[] { -849770, -849771, -849772, -849773 })
+            Assert.Equal(1f, Resistance(3100005, id));
+    }
+
+    [Fact]
+    public void WithoutAPieceTheTotalIsLeftAlone()
+    {
+        Assert.Equal(15f, Resistance(3100003, 3100004, 3100005));
     }
 }
