@@ -31,6 +31,21 @@ foreach (int id in new[] { 3100003, -849773, -849772 })
     Console.WriteLine($"Wearing {id} too: corruption resistance {host.Stats.TotalCorruptionResistance}");
 }
 
+VisualSlot slot = new GameObject("VisualSlot").AddComponent<VisualSlot>();
+foreach (int id in new[] { -849770, -849771, 3100003 })
+{
+    slot.PositionVisuals(ItemManager.Instance.GenerateItemNetwork(id));
+    var armor = (ArmorVisuals)slot.CurrentVisual;
+    SkinnedMeshRenderer skin = armor.gameObject.GetComponent<SkinnedMeshRenderer>();
+    GameObject world = prefabs.GetItemPrefab(id).WorldVisual;
+    Console.WriteLine($"Visual of {id}: {armor.gameObject.name}, hides hair {armor.HideHair}, hides face {armor.HideFace}");
+    Console.WriteLine($"  equipped: {Dressing(skin.sharedMesh, skin.sharedMaterials)}");
+    Console.WriteLine($"  world {world.name}: {Dressing(world.GetComponent<MeshFilter>().sharedMesh, world.GetComponent<MeshRenderer>().sharedMaterials)}");
+}
+
 Console.WriteLine(config + ": " + File.ReadLines(config).First(l => l.StartsWith("SeededWorlds")));
 
 static string Describe(Sprite icon) => $"{icon.name} {icon.texture.width}x{icon.texture.height}";
+
+static string Dressing(Mesh mesh, Material[] materials) => mesh.name + " with " + string.Join(", ", materials.Select(m =>
+    m.name + " (" + string.Join(" ", new[] { "_MainTex", "_GenTex", "_NormTex" }.Select(t => m.GetTexture(t)?.name)) + ")"));

@@ -158,7 +158,7 @@ namespace UnityEngine
 
         public bool HasProperty(string property) => properties.ContainsKey(property);
         public void SetTexture(string property, Texture2D texture) => properties[property] = texture;
-        public Texture2D GetTexture(string property) => (Texture2D)properties[property];
+        public Texture2D GetTexture(string property) => properties.TryGetValue(property, out object texture) ? (Texture2D)texture : null;
         public void SetFloat(string property, float value) => properties[property] = value;
         public void EnableKeyword(string keyword) { }
         public void DisableKeyword(string keyword) { }

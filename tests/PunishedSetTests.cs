@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using BepInEx;
 using SideLoader;
 using UnityEngine;
@@ -107,5 +109,62 @@ public class PunishedSetTests
     public void WithoutAPieceTheTotalIsLeftAlone()
     {
         Assert.Equal(15f, Resistance(3100003, 3100004, 3100005));
+    }
+
+    [Fact]
+    public void TheItemsLookLikeThemselves()
+    {
+        VisualSlot slot = new GameObject("Slot").AddComponent<VisualSlot>();
+        slot.PositionVisuals(ItemManager.Instance.GenerateItemNetwork(-849771));
+        var helm = (ArmorVisuals)slot.CurrentVisual;
+        SkinnedMeshRenderer skin = helm.gameObject.GetComponent<SkinnedMeshRenderer>();
+        Assert.Equal(("-849771_PunishedHelm_e_v", true, true), (helm.gameObject.name, helm.HideHair, helm.HideFace));
+        Assert.Equal("PunishedHelm Equipped", skin.sharedMesh.name);
+        Assert.Equal(new[] { "Punished Metal", "Punished WeatheredPlate" }, skin.sharedMaterials.Select(m => m.name));
+        Assert.Equal(new[] { "Punished WeatheredPlateAlbedo", "Punished WeatheredPlateSurface", "Punished WeatheredPlateNormal" },
+            new[] { "_MainTex", "_GenTex", "_NormTex" }.Select(t => skin.sharedMaterials[1].GetTexture(t).name));
+        GameObject world = Prefabs.GetItemPrefab(-849771).WorldVisual;
+        Assert.Equal(("-849771_PunishedHelm_v", "PunishedHelm World"), (world.name, world.GetComponent<MeshFilter>().sharedMesh.name));
+
+        // A visual not yet dressed is dressed when the slot positions it; the template's own stays as it was.
+        GameObject plain = UnityEngine.Object.Instantiate(Prefabs.GetItemPrefab(3100004).EquippedVisual);
+        plain.name = "-849773_Plain_e_v";
+        slot.CurrentVisual = plain.GetComponent<ItemVisual>();
+        slot.PositionVisuals();
+        Assert.Equal("PunishedHelm2 Equipped", plain.GetComponent<SkinnedMeshRenderer>().sharedMesh.name);
+        Assert.Equal("PlateHelm Skinned", Prefabs.GetItemPrefab(3100004).EquippedVisual.GetComponent<SkinnedMeshRenderer>().sharedMesh.name);
+    }
+
+    [Fact]
+    public void OnlyThePlateArmatureGetsTheEquippedMesh()
+    {
+        var meshes = (Mesh[])typeof(PunishedSet).GetField("meshes", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        Mesh built = meshes[2];
+        meshes[2] = null;
+        try
+        {
+            var visual = new GameObject("-849772_Boots_e_v");
+            SkinnedMeshRenderer skin = visual.AddComponent<SkinnedMeshRenderer>();
+            skin.sharedMesh = new Mesh { name = "Other", bindposes = new Matrix4x4[64] };
+            skin.sharedMaterials = new[] { new Material() };
+            string log = Capture(() => visual.AddComponent<ArmorVisuals>());
+            Assert.Contains("[Warning:Punished Set] Unexpected Plate bind poses on Other", log);
+            Assert.Equal("Other", skin.sharedMesh.name);
+        }
+        finally { meshes[2] = built; }
+    }
+
+    [Fact]
+    public void TheArmoursWorldMeshIsItsEquippedMeshOnTheGround()
+    {
+        Item armour = Prefabs.GetItemPrefab(-849770);
+        Vector3[] equipped = armour.EquippedVisual.GetComponent<SkinnedMeshRenderer>().sharedMesh.vertices;
+        Vector3[] world = armour.WorldVisual.GetComponent<MeshFilter>().sharedMesh.vertices;
+        for (int i = 0; i < equipped.Length; i++)
+        {
+            Assert.Equal(0.61 * equipped[i].x, world[i].x, 1e-5);
+            Assert.Equal(0.64 * (equipped[i].z + 0.208), world[i].y, 1e-5);
+            Assert.Equal(0.67 * (1.06 - equipped[i].y), world[i].z, 1e-5);
+        }
     }
 }
