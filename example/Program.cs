@@ -43,7 +43,15 @@ foreach (int id in new[] { -849770, -849771, 3100003 })
     Console.WriteLine($"  world {world.name}: {Dressing(world.GetComponent<MeshFilter>().sharedMesh, world.GetComponent<MeshRenderer>().sharedMaterials)}");
 }
 
+Merchant alchemist = Merchant.Spawn("CierzoNewTerrain", "OjRsqb0O4E2ACtSIFLgTPg");
+alchemist.OnReceiveConfirmStartShopping(true, host);
+Console.WriteLine("The alchemist's stock after the visit: " + Stock());
 Console.WriteLine(config + ": " + File.ReadLines(config).First(l => l.StartsWith("SeededWorlds")));
+EnvironmentConditions.GameTime += 24;
+alchemist.MerchantPouch.RefreshInventory(null);
+Console.WriteLine("The alchemist's stock after a refresh: " + Stock());
+
+string Stock() => string.Join(", ", alchemist.MerchantPouch.Items.Select(i => i.ItemID));
 
 static string Describe(Sprite icon) => $"{icon.name} {icon.texture.width}x{icon.texture.height}";
 

@@ -117,7 +117,7 @@ public class ItemContainer : MonoBehaviour { }
 
 public class MerchantPouch : ItemContainer
 {
-    double m_nextRefreshTime = 24;
+    double m_nextRefreshTime = EnvironmentConditions.GameTime + 24;
     public Merchant Merchant { get; internal set; }
     public List<Item> Items => transform.children.Select(t => t.GetComponent<Item>()).ToList();
     public List<Item> GetItemsFromID(int id) => Items.FindAll(i => i.ItemID == id);

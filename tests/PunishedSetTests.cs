@@ -16,6 +16,8 @@ public class PunishedSetTests
     static readonly string LoadLog;
     static PunishedSet plugin;
     static readonly ResourcesPrefabManager Prefabs = ResourcesPrefabManager.Instance;
+    static readonly Character Host = CharacterManager.Instance.GetWorldHostCharacter();
+    static readonly int[] Ids = { -849770, -849771, -849772, -849773 };
     static readonly string[] Names = { "PunishedArmor", "PunishedHelm", "PunishedBoots", "PunishedHelm2" };
 
     static PunishedSetTests()
@@ -46,12 +48,21 @@ public class PunishedSetTests
         return wearer.Stats.TotalCorruptionResistance;
     }
 
+    static Merchant Visit(string scene, string holder)
+    {
+        Merchant merchant = Merchant.Spawn(scene, holder);
+        merchant.OnReceiveConfirmStartShopping(true, Host);
+        return merchant;
+    }
+
+    static int[] Stock(Merchant merchant) => merchant.MerchantPouch.Items.Select(i => i.ItemID).ToArray();
+
     [Fact]
     public void LoadingBindsTheConfigAndIsReady()
     {
         Assert.Contains("[Info:Punished Set] Punished Set ready for SideLoader items -849770 through -849773", LoadLog);
-        Assert.Contains("[Stock]\n## Worlds that received", File.ReadAllText(Config));
-        Assert.Contains("\nSeededWorlds = \n", File.ReadAllText(Config));
+        Assert.Contains("[Stock]\n## Worlds that received the Cierzo alchemist's initial Punished Set items.\nSeededWorlds = ",
+            File.ReadAllText(Config));
     }
 
     [Fact]
@@ -166,5 +177,36 @@ public class PunishedSetTests
             Assert.Equal(0.64 * (equipped[i].z + 0.208), world[i].y, 1e-5);
             Assert.Equal(0.67 * (1.06 - equipped[i].y), world[i].z, 1e-5);
         }
+    }
+
+    [Fact]
+    public void TheAlchemistStocksTheSetOnceAWorldAndRestocksIt()
+    {
+        Merchant alchemist = null;
+        string log = Capture(() => alchemist = Visit("CierzoNewTerrain", "OjRsqb0O4E2ACtSIFLgTPg"));
+        Assert.Contains("[Info:Punished Set] Cierzo alchemist item -849773 placed=True", log);
+        Assert.Equal(Ids, Stock(alchemist));
+        string saved = File.ReadLines(Config).Single(l => l.StartsWith("SeededWorlds = "));
+        Assert.All(Ids, id => Assert.Contains("Host:OjRsqb0O4E2ACtSIFLgTPg:" + id, saved));
+        EnvironmentConditions.GameTime += 24;
+        alchemist.MerchantPouch.RefreshInventory(null);
+        Assert.Equal(Ids, Stock(alchemist));
+    }
+
+    [Fact]
+    public void NoOtherMerchantClientOrVisitStocksTheSet()
+    {
+        Assert.Empty(Stock(Visit("Berg", "kX2splw88kmKXn4ETi6cJA")));
+        Assert.Empty(Stock(Visit("CierzoNewTerrain", "OtherHolder")));
+        PhotonNetwork.isNonMasterClientInRoom = true;
+        try { Assert.Empty(Stock(Visit("CierzoNewTerrain", "kX2splw88kmKXn4ETi6cJA"))); }
+        finally { PhotonNetwork.isNonMasterClientInRoom = false; }
+        Merchant alchemist = Visit("CierzoNewTerrain", "kX2splw88kmKXn4ETi6cJA");
+        Assert.Equal(Ids, Stock(alchemist));
+        // The keys are saved now, so the next first visit skips them; a refresh not yet due restocks nothing.
+        Assert.Empty(Stock(Visit("CierzoNewTerrain", "kX2splw88kmKXn4ETi6cJA")));
+        alchemist.MerchantPouch.Items[0].ChangeParent(null);
+        alchemist.MerchantPouch.RefreshInventory(null);
+        Assert.Equal(Ids.Skip(1), Stock(alchemist));
     }
 }
