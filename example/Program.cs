@@ -50,8 +50,13 @@ Console.WriteLine(config + ": " + File.ReadLines(config).First(l => l.StartsWith
 EnvironmentConditions.GameTime += 24;
 alchemist.MerchantPouch.RefreshInventory(null);
 Console.WriteLine("The alchemist's stock after a refresh: " + Stock());
+Item armour = ItemManager.Instance.GenerateItemNetwork(-849770);
+Console.WriteLine("-849770 at another merchant: " + armour.GetBuyValue(host, Merchant.Spawn("Berg", "OtherHolder"), true));
+armour.PreviousOwnerUID = host.UID;
+armour.RebuyLimitTime = EnvironmentConditions.GameTime + 1;
+Console.WriteLine("-849770 bought back from the alchemist: " + armour.GetBuyValue(host, alchemist, false));
 
-string Stock() => string.Join(", ", alchemist.MerchantPouch.Items.Select(i => i.ItemID));
+string Stock() => string.Join(", ", alchemist.MerchantPouch.Items.Select(i => i.ItemID + " for " + i.GetBuyValue(host, alchemist, true)));
 
 static string Describe(Sprite icon) => $"{icon.name} {icon.texture.width}x{icon.texture.height}";
 

@@ -209,4 +209,25 @@ public class PunishedSetTests
         alchemist.MerchantPouch.RefreshInventory(null);
         Assert.Equal(Ids.Skip(1), Stock(alchemist));
     }
+
+    [Fact]
+    public void TheAlchemistChargesFixedPrices()
+    {
+        Merchant alchemist = Merchant.Spawn("CierzoNewTerrain", "kX2splw88kmKXn4ETi6cJA");
+        Assert.Equal(new[] { 1250, 625, 625, 625 },
+            Ids.Select(id => ItemManager.Instance.GenerateItemNetwork(id).GetBuyValue(Host, alchemist, true)));
+    }
+
+    [Fact]
+    public void OtherMerchantsItemsAndBuyBacksKeepTheirPrice()
+    {
+        Merchant alchemist = Merchant.Spawn("CierzoNewTerrain", "OjRsqb0O4E2ACtSIFLgTPg");
+        Item armour = ItemManager.Instance.GenerateItemNetwork(-849770);
+        Assert.Equal(500, armour.GetBuyValue(Host, Merchant.Spawn("Berg", "OjRsqb0O4E2ACtSIFLgTPg"), true));
+        Assert.Equal(250, ItemManager.Instance.GenerateItemNetwork(3100004).GetBuyValue(Host, alchemist, true));
+        armour.PreviousOwnerUID = Host.UID;
+        armour.RebuyLimitTime = EnvironmentConditions.GameTime + 1;
+        Assert.Equal(500, armour.GetBuyValue(Host, alchemist, false));
+        Assert.Equal(1250, armour.GetBuyValue(Character.Spawn("Other"), alchemist, false));
+    }
 }
