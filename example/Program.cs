@@ -35,10 +35,10 @@ VisualSlot slot = new GameObject("VisualSlot").AddComponent<VisualSlot>();
 foreach (int id in new[] { -849770, -849771, 3100003 })
 {
     slot.PositionVisuals(ItemManager.Instance.GenerateItemNetwork(id));
-    var armor = (ArmorVisuals)slot.CurrentVisual;
-    SkinnedMeshRenderer skin = armor.gameObject.GetComponent<SkinnedMeshRenderer>();
+    var visual = (ArmorVisuals)slot.CurrentVisual;
+    SkinnedMeshRenderer skin = visual.gameObject.GetComponent<SkinnedMeshRenderer>();
     GameObject world = prefabs.GetItemPrefab(id).WorldVisual;
-    Console.WriteLine($"Visual of {id}: {armor.gameObject.name}, hides hair {armor.HideHair}, hides face {armor.HideFace}");
+    Console.WriteLine($"Visual of {id}: {visual.gameObject.name}, hides hair {visual.HideHair}, hides face {visual.HideFace}");
     Console.WriteLine($"  equipped: {Dressing(skin.sharedMesh, skin.sharedMaterials)}");
     Console.WriteLine($"  world {world.name}: {Dressing(world.GetComponent<MeshFilter>().sharedMesh, world.GetComponent<MeshRenderer>().sharedMaterials)}");
 }
@@ -55,6 +55,9 @@ Console.WriteLine("-849770 at another merchant: " + armour.GetBuyValue(host, Mer
 armour.PreviousOwnerUID = host.UID;
 armour.RebuyLimitTime = EnvironmentConditions.GameTime + 1;
 Console.WriteLine("-849770 bought back from the alchemist: " + armour.GetBuyValue(host, alchemist, false));
+
+UnityEngine.Object.Destroy(plugin);
+Console.WriteLine($"After unloading, icon of -849770: {Describe(prefabs.GetItemIcon(-849770))}");
 
 string Stock() => string.Join(", ", alchemist.MerchantPouch.Items.Select(i => i.ItemID + " for " + i.GetBuyValue(host, alchemist, true)));
 

@@ -230,4 +230,14 @@ public class PunishedSetTests
         Assert.Equal(500, armour.GetBuyValue(Host, alchemist, false));
         Assert.Equal(1250, armour.GetBuyValue(Character.Spawn("Other"), alchemist, false));
     }
+
+    [Fact]
+    public void UnloadingRemovesThePatches()
+    {
+        UnityEngine.Object.Destroy(plugin);
+        Sprite icon = Prefabs.GetItemIcon(-849770);
+        plugin = new GameObject("BepInEx").AddComponent<PunishedSet>();
+        Assert.Equal("PlateArmor", icon.name);
+        Assert.Equal("PunishedArmor", Prefabs.GetItemIcon(-849770).name);
+    }
 }
