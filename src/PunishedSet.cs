@@ -117,11 +117,11 @@ public sealed class PunishedSet : BaseUnityPlugin
                 tex.height), new Vector2(0.5f, 0.5f), 100f, 0, SpriteMeshType.FullRect);
             icons[j].name = Names[j];
         }
-        // Priority 800 puts these prefixes ahead of prefixes at normal priority.
+        // Priority.First puts these prefixes ahead of prefixes at normal priority.
         harmony.Patch(AccessTools.Method(typeof(ResourcesPrefabManager), "GetItemIcon",
-            new[] { typeof(Item) }), prefix : new HarmonyMethod(typeof(PunishedSet), "ItemIcon") { priority = 800 });
+            new[] { typeof(Item) }), prefix : new HarmonyMethod(typeof(PunishedSet), "ItemIcon") { priority = Priority.First });
         harmony.Patch(AccessTools.Method(typeof(ResourcesPrefabManager), "GetItemIcon",
-            new[] { typeof(int) }), prefix : new HarmonyMethod(typeof(PunishedSet), "IdIcon") { priority = 800 });
+            new[] { typeof(int) }), prefix : new HarmonyMethod(typeof(PunishedSet), "IdIcon") { priority = Priority.First });
         harmony.Patch(AccessTools.Method(typeof(SL_Armor), "ApplyToItem",
             new[] { typeof(Item) }), postfix : Hook("MatchStats"));
         harmony.Patch(AccessTools.Method(typeof(CharacterStats), "UpdateHazardStats", Type.EmptyTypes),
