@@ -135,7 +135,7 @@ public sealed class PunishedSet : BaseUnityPlugin
     static bool IdIcon(int __0, ref Sprite __result)
     {
         int s = Slot(__0);
-        if (!Valid(s) || !(bool)icons[s]) return true;
+        if (!Valid(s) || !icons[s]) return true;
         __result = icons[s];
         return false;
     }
@@ -143,20 +143,20 @@ public sealed class PunishedSet : BaseUnityPlugin
     static bool ItemIcon(Item __0, ref Sprite __result)
     {
         // A null or destroyed item lets the original run.
-        return !(bool)__0 || IdIcon(__0.ItemID, ref __result);
+        return !__0 || IdIcon(__0.ItemID, ref __result);
     }
     [SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "Harmony binding")]
     static void MatchStats(Item __0)
     {
-        if (!(bool)__0) return;
+        if (!__0) return;
         int s = Slot(__0.ItemID);
         if (!Valid(s)) return;
         EquipmentStats mine = __0.GetComponent<EquipmentStats>();
         // If the item's EquipmentStats is the very component on the template prefab (ID 3100004
         // for slot 3, otherwise 3100003+s), the writes would land on that shared prefab, so it
         // logs and stops.
-        if (!(bool)mine || (UnityEngine.Object)ResourcesPrefabManager.Instance.GetItemPrefab((s == 3) ?
-            3100004 : 3100003 + s).GetComponent<EquipmentStats>() == (UnityEngine.Object)mine) {
+        if (!mine || ResourcesPrefabManager.Instance.GetItemPrefab((s == 3) ?
+            3100004 : 3100003 + s).GetComponent<EquipmentStats>() == mine) {
             log.LogError("No separate stats for " + Names[s]);
             return;
         }
@@ -172,16 +172,16 @@ public sealed class PunishedSet : BaseUnityPlugin
     static void LimitResistance(Character ___m_character, ref float ___m_totalCorruptionResistance)
     {
         // Totals of 1 or less are left alone, so the clamp only ever lowers the value.
-        if (___m_totalCorruptionResistance <= 1f || !(bool)___m_character || !(bool)___m_character.Inventory) return;
+        if (___m_totalCorruptionResistance <= 1f || !___m_character || !___m_character.Inventory) return;
         CharacterEquipment equipment = ___m_character.Inventory.Equipment;
-        if (!(bool)equipment) return;
+        if (!equipment) return;
         Item chest = equipment.GetEquippedItem(EquipmentSlot.EquipmentSlotIDs.Chest);
         Item head = equipment.GetEquippedItem(EquipmentSlot.EquipmentSlotIDs.Helmet);
         Item feet = equipment.GetEquippedItem(EquipmentSlot.EquipmentSlotIDs.Foot);
         // Checks only the chest, helmet and foot slots; either helm ID counts, and a single
         // matching piece sets the total to exactly 1.
-        if ((bool)chest && chest.ItemID == First || ((bool)head && (head.ItemID == First - 1 || head.ItemID == First - 3))
-            || ((bool)feet && feet.ItemID == First - 2)) ___m_totalCorruptionResistance = 1f;
+        if (chest && chest.ItemID == First || (head && (head.ItemID == First - 1 || head.ItemID == First - 3))
+            || (feet && feet.ItemID == First - 2)) ___m_totalCorruptionResistance = 1f;
     }
     void OnDestroy()
     {
@@ -190,7 +190,7 @@ public sealed class PunishedSet : BaseUnityPlugin
     [SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "Harmony binding")]
     static void Clone(Item __0, GameObject __1, GameObject __result)
     {
-        if (!(bool)__0 || !(bool)__result || __result==__1) return;
+        if (!__0 || !__result || __result==__1) return;
         int s = Slot(__0.ItemID);
         if (!Valid(s))return;
         // For First with "_e_v" in the old name the result is "-849770_PunishedArmor_e_v"; the ID
@@ -204,14 +204,14 @@ public sealed class PunishedSet : BaseUnityPlugin
     {
         // Both PositionVisuals overloads end here, so the current visual is dressed again after
         // every repositioning.
-        if ((bool)__instance.CurrentVisual)Refresh(__instance.CurrentVisual);
+        if (__instance.CurrentVisual)Refresh(__instance.CurrentVisual);
     }
     [SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "Harmony binding")]
     static void Refresh(ItemVisual __instance)
     {
         // Shared by the ItemVisual.Awake postfix and both ArmorVisuals postfixes; unrelated items
         // fail Valid and are left untouched.
-        if(!(bool)__instance)return;
+        if(!__instance)return;
         int s=Slot(__instance.GetItemIDFromName());
         if(Valid(s))Apply(__instance.gameObject,s);
     }
@@ -285,10 +285,10 @@ public sealed class PunishedSet : BaseUnityPlugin
         foreach (SkinnedMeshRenderer r in obj.GetComponentsInChildren<SkinnedMeshRenderer>(true))
         {
             Mesh original = r.sharedMesh;
-            if(!(bool)original || !(bool)r.sharedMaterial)continue;
+            if(!original || !r.sharedMaterial)continue;
             // The equipped mesh is built once, from the first renderer that passes the check, and
             // borrows that renderer's bind poses.
-            if(!(bool)meshes[s])
+            if(!meshes[s])
             {
                 Matrix4x4[] poses = original.bindposes;
                 // Only accept the expected Plate armature.
@@ -315,9 +315,9 @@ public sealed class PunishedSet : BaseUnityPlugin
         foreach(MeshFilter f in obj.GetComponentsInChildren<MeshFilter>(true))
         {
             MeshRenderer r=f.GetComponent<MeshRenderer>();
-            if(!(bool)r || !(bool)f.sharedMesh || !(bool)r.sharedMaterial)continue;
+            if(!r || !f.sharedMesh || !r.sharedMaterial)continue;
             // Passing null poses makes Read build the unskinned world mesh.
-            if(!(bool)meshes[world])Read(world,null,r.sharedMaterial);
+            if(!meshes[world])Read(world,null,r.sharedMaterial);
             if(f.sharedMesh!=meshes[world] || r.sharedMaterial!=materials[world][0])
             {
                 f.sharedMesh=meshes[world];
@@ -409,7 +409,7 @@ public sealed class PunishedSet : BaseUnityPlugin
     static bool Alchemist(Merchant m)
     {
         // Matches only merchants in this scene whose holder UID is one of these two values.
-        return (bool)m && m.gameObject.scene.name=="CierzoNewTerrain" &&
+        return m && m.gameObject.scene.name=="CierzoNewTerrain" &&
             (m.HolderUID.Value=="OjRsqb0O4E2ACtSIFLgTPg" ||
             m.HolderUID.Value=="kX2splw88kmKXn4ETi6cJA");
     }
@@ -435,15 +435,15 @@ public sealed class PunishedSet : BaseUnityPlugin
     {
         try
         {
-            if(pouch.GetItemsFromID(id).Exists(i=>(bool)i && !i.IsPendingDestroy))return true;
+            if(pouch.GetItemsFromID(id).Exists(i=>i && !i.IsPendingDestroy))return true;
             foreach(Transform s in pouch.transform)
             {
                 Item o=s.GetComponent<Item>();
-                if((bool)o && !o.IsPendingDestroy && o.ItemID==id)return true;
+                if(o && !o.IsPendingDestroy && o.ItemID==id)return true;
             }
-            if(!(bool)ResourcesPrefabManager.Instance.GetItemPrefab(id))return false;
+            if(!ResourcesPrefabManager.Instance.GetItemPrefab(id))return false;
             Item item=ItemManager.Instance.GenerateItemNetwork(id);
-            if(!(bool)item)return false;
+            if(!item)return false;
             item.ChangeParent(pouch.transform);
             bool placed=item.ParentContainer==pouch ||
                 item.transform.parent==pouch.transform;
@@ -462,9 +462,9 @@ public sealed class PunishedSet : BaseUnityPlugin
     /// </summary>
     static void Seed(MerchantPouch pouch, bool restock)
     {
-        if(!(bool)pouch || !(bool)pouch.Merchant)return;
+        if(!pouch || !pouch.Merchant)return;
         Character host=CharacterManager.Instance.GetWorldHostCharacter();
-        if(!(bool)host || string.IsNullOrEmpty(host.UID.Value))return;
+        if(!host || string.IsNullOrEmpty(host.UID.Value))return;
         string prefix=host.UID.Value+":"+pouch.Merchant.HolderUID.Value+":";
         bool changed=false;
         for(int j=0;j<Names.Length;j++)
@@ -482,7 +482,7 @@ public sealed class PunishedSet : BaseUnityPlugin
     {
         // Seeds only when the first argument is true and a live character is given, and never on a
         // non-master client.
-        if(__0 && (bool)__1 && !PhotonNetwork.isNonMasterClientInRoom && Alchemist(__instance))
+        if(__0 && __1 && !PhotonNetwork.isNonMasterClientInRoom && Alchemist(__instance))
             Seed(__instance.MerchantPouch as MerchantPouch,false);
     }
     [SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "Harmony binding")]
@@ -492,7 +492,7 @@ public sealed class PunishedSet : BaseUnityPlugin
         if(!Valid(s) || !Alchemist(__1))return;
         // Leaves the original price when the third argument is false and the same character sold
         // this item before its rebuy time ran out.
-        if(!__2 && (bool)__0 && EnvironmentConditions.GameTime<__instance.RebuyLimitTime &&
+        if(!__2 && __0 && EnvironmentConditions.GameTime<__instance.RebuyLimitTime &&
             __instance.PreviousOwnerUID==(string)__0.UID)return;
         // Otherwise the alchemist charges a fixed 1250 for the armour and 625 for any other piece.
         __result=s==0 ? 1250 : 625;
