@@ -343,10 +343,10 @@ public sealed class PunishedSet : BaseUnityPlugin
     /// uv, four bone indices stored as floats, four weights), then per submesh a material index, an
     /// index count and that many ints.
     /// </summary>
-    static void Read(int k, Matrix4x4[] poses, Material original)
+    static void Read(int index, Matrix4x4[] poses, Material original)
     {
-        // k%4 gives the same source slot for both halves of the cache.
-        int s=k%Names.Length;
+        // index%4 gives the same source slot for both halves of the cache.
+        int s=index%Names.Length;
         bool deformed=poses!=null;
         using(Stream stream=typeof(PunishedSet).Assembly.
             GetManifestResourceStream(Names[s]+"Mesh"))
@@ -354,12 +354,12 @@ public sealed class PunishedSet : BaseUnityPlugin
         {
             int vertices=input.ReadInt32();
             int subMeshes=input.ReadInt32();
-            Vector3[] values=new Vector3[vertices];
+            Vector3[] positions=new Vector3[vertices];
             Vector3[] normals=new Vector3[vertices];
             Vector2[] uvs=new Vector2[vertices];
             BoneWeight[] weights=new BoneWeight[vertices];
             for(int i=0;i<vertices;i++){
-                values[i]=new Vector3(input.ReadSingle(),input.ReadSingle(),input.ReadSingle());
+                positions[i]=new Vector3(input.ReadSingle(),input.ReadSingle(),input.ReadSingle());
                 normals[i]=new Vector3(input.ReadSingle(),input.ReadSingle(),input.ReadSingle());
                 uvs[i]=new Vector2(input.ReadSingle(),input.ReadSingle());
                 weights[i]=new BoneWeight{boneIndex0=(int)input.ReadSingle(),
@@ -371,7 +371,7 @@ public sealed class PunishedSet : BaseUnityPlugin
                     // World meshes are not skinned, so their vertices are moved into
                     // place here.  The equipped clones keep the source coordinates
                     // for the original armature bind poses.
-                    values[i]=Ground(s,values[i]);
+                    positions[i]=Ground(s,positions[i]);
                     if(s==0){
                         // Undo the position scale on the source normals.
                         normals[i]=new Vector3(normals[i].x/0.610f,
@@ -381,7 +381,7 @@ public sealed class PunishedSet : BaseUnityPlugin
             }
             Mesh mesh=new Mesh();
             mesh.name=Names[s]+(deformed?" Equipped":" World");
-            mesh.vertices=values;
+            mesh.vertices=positions;
             mesh.normals=normals;
             mesh.uv=uvs;
             mesh.subMeshCount=subMeshes;
@@ -401,8 +401,8 @@ public sealed class PunishedSet : BaseUnityPlugin
             if(deformed){mesh.bindposes=poses;mesh.boneWeights=weights;}
             // Tangents are needed by the _NORMALMAP keyword enabled in Finish.
             mesh.RecalculateBounds();mesh.RecalculateTangents();
-            materials[k]=used;
-            meshes[k]=mesh;
+            materials[index]=used;
+            meshes[index]=mesh;
             log.LogInfo("Prepared "+mesh.name+" with "+vertices+" vertices");
         }
     }
@@ -436,10 +436,10 @@ public sealed class PunishedSet : BaseUnityPlugin
         try
         {
             if(pouch.GetItemsFromID(id).Exists(i=>i && !i.IsPendingDestroy))return true;
-            foreach(Transform s in pouch.transform)
+            foreach(Transform child in pouch.transform)
             {
-                Item o=s.GetComponent<Item>();
-                if(o && !o.IsPendingDestroy && o.ItemID==id)return true;
+                Item existing=child.GetComponent<Item>();
+                if(existing && !existing.IsPendingDestroy && existing.ItemID==id)return true;
             }
             if(!ResourcesPrefabManager.Instance.GetItemPrefab(id))return false;
             Item item=ItemManager.Instance.GenerateItemNetwork(id);
